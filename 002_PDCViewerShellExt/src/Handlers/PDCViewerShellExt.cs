@@ -11,7 +11,6 @@ using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
 using System.Windows.Forms;
 using SharpShell.Attributes;
-using SharpShell.Helpers;
 using SharpShell.SharpInfoTipHandler;
 using SharpShell.SharpPreviewHandler;
 using SharpShell.SharpPropertySheet;
