@@ -112,6 +112,7 @@ namespace SyriNia
 
 			if (fRenderer != null)
 			{
+				CloseDocument();
 				pFoxitByteStreamFixed = Marshal.AllocHGlobal(streamLen);
 
 				Marshal.Copy(pdfStream, 0, pFoxitByteStreamFixed, streamLen);
@@ -139,8 +140,9 @@ namespace SyriNia
 					MemoryStream bitmapStream;
 					bitmapStream = new MemoryStream();
 					b.Save(bitmapStream, ImageFormat.Png);
+					b.Dispose();
 
-					stream = bitmapStream.GetBuffer();
+					stream = bitmapStream.ToArray();
 					return (stream);
 				}
 			}
@@ -383,7 +385,7 @@ namespace SyriNia
 				bitmapAlpha = 255;
 			}
 
-			returnBitmap = new Bitmap(dPageWidth,dPageHeight);
+			returnBitmap = null;
 			if ((dPageWidth > 0) && (dPageHeight > 0))
 			{
 				Monitor.Enter(this);
@@ -392,7 +394,7 @@ namespace SyriNia
 					int w = dPageWidth;
 					int h = dPageHeight;
 
-					int ptrFoxitBitmap = FPDFBitmap_Create( w, h, bitmapAlpha);
+					int ptrFoxitBitmap = FPDFBitmap_Create( w, h, 1);
 
 					FPDFBitmap_FillRect(ptrFoxitBitmap, 0, 0, w, h, 255, 255, 255, bitmapAlpha);
 
@@ -406,15 +408,24 @@ namespace SyriNia
 					}
 
 					int iFoxitBitmapPtr = FPDFBitmap_GetBuffer(ptrFoxitBitmap);
-					returnBitmap = new Bitmap(new Bitmap(w,h,w*4,PixelFormat.Format32bppArgb,new IntPtr(iFoxitBitmapPtr)));
+					Bitmap foxitBitmap = new Bitmap(w,h,w*4,PixelFormat.Format32bppArgb,new IntPtr(iFoxitBitmapPtr));
+					returnBitmap = new Bitmap(foxitBitmap);
+					foxitBitmap.Dispose();
 
 					FPDFBitmap_Destroy( ptrFoxitBitmap);
 				}
 				finally
 				{
-					FPDF_ClosePage(            pfPage);
+					if (pPage == 0)
+					{
+						FPDF_ClosePage(            pfPage);
+					}
 					Monitor.Exit(this);
 				}
+			}
+			else if (pPage == 0)
+			{
+				FPDF_ClosePage(pfPage);
 			}
 			return (returnBitmap);
 		}

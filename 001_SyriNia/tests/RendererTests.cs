@@ -85,14 +85,16 @@ namespace SyriNia.Tests
             Assert.Equal(2, renderer.RenderPageToBitmap(0, 0, 200, 100, false, false).Length);
         }
 
+        // The caller's own page stays open after it is rendered.
         [Fact]
-        public void GivesThePageSizeInPixels()
+        public void RendersTheCallersPageAndGivesItsSizeInPixels()
         {
             LorromexFoxitRenderer renderer = new LorromexFoxitRenderer();
             byte[] pdf = WritePdf();
             IntPtr stream = Marshal.AllocHGlobal(pdf.Length);
             Marshal.Copy(pdf, 0, stream, pdf.Length);
             int page = LorromexFoxitRenderer.FPDF_LoadPage(renderer.LoadDocumentFromMemoryStream(stream, pdf.Length, ""), 0);
+            renderer.RenderPageToBitmap(page, 0, 200, 100, false, false).Dispose();
 
             Assert.Equal(266, renderer.GetPageWidthPx(new IntPtr(page)));
             Assert.Equal(133, renderer.GetPageHeightPx(new IntPtr(page)));

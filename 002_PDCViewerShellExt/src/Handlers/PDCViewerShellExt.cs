@@ -149,7 +149,7 @@ namespace PDCViewerShellExt.Handlers
             {
                 try
                 {
-                    if (SelectedFilePath.EndsWith(DecryptStrings.StringType15, StringComparison.Ordinal))
+                    if (SelectedFilePath.EndsWith(DecryptStrings.StringType15, StringComparison.OrdinalIgnoreCase))
                     {
                         Bitmap splashImage = BitmapHolder.Placeholder;
                         lines = PDCReaderUtils.ReadLLVFile(SelectedFilePath, ref splashImage);
@@ -161,11 +161,11 @@ namespace PDCViewerShellExt.Handlers
 
 
                     }
-                    else if (SelectedFilePath.EndsWith(DecryptStrings.StringType33, StringComparison.Ordinal))
+                    else if (SelectedFilePath.EndsWith(DecryptStrings.StringType33, StringComparison.OrdinalIgnoreCase))
                     {
                         lines = PDCReaderUtils.ReadPDC_OLD(SelectedFilePath, PathListHolder.PathList);
                     }
-                    else if (SelectedFilePath.EndsWith(DecryptStrings.StringType24, StringComparison.Ordinal))
+                    else if (SelectedFilePath.EndsWith(DecryptStrings.StringType24, StringComparison.OrdinalIgnoreCase))
                     {
                         bool bLogin = false;
                         lines = PDCReaderUtils.ReadLLVFile(SelectedFilePath, ref bLogin);
