@@ -40,8 +40,6 @@ namespace SyriNia
 
 		public static void ShowMessageDialog(string message)
 		{
-		#region "ShowMessageDialog function overloads"
-
 			ShowMessageDialog(message, "", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 
 		}
@@ -64,8 +62,6 @@ namespace SyriNia
 			retVal = MessageBox.Show(win, message, caption, buttons, icon);
 			return (retVal);
 		}
-
-		#endregion
 
 		#endregion
 
