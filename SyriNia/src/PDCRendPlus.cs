@@ -90,9 +90,8 @@ namespace SyriNia
 					pFoxitByteStreamFixed = IntPtr.Zero;
 				}
 			}
-			catch (Exception ex)
+			catch (Exception)
 			{
-				string s = ex.Message;
 			}
 		}
 
@@ -304,9 +303,8 @@ namespace SyriNia
 					pDocument = 0;
 				}
 			}
-			catch (Exception ex)
+			catch (Exception)
 			{
-				string s = ex.Message;
 				pDocument = 0;
 			}
 		}
@@ -326,19 +324,18 @@ namespace SyriNia
 				}
 				return (pDocument);
 			}
-			catch (Exception ex1)
+			catch (Exception ex)
 			{
 				int iLine = 0;
 
 				try
 				{
-					iLine = new System.Diagnostics.StackTrace(ex1, true).GetFrame(0).GetFileLineNumber();
+					iLine = new System.Diagnostics.StackTrace(ex, true).GetFrame(0).GetFileLineNumber();
 				}
-				catch (Exception ex) {
-					String err = ex.Message;
+				catch (Exception) {
 				}
 
-				PDCCOMRendPlus.ShowMessageDialog(ex1.Source + " [" + iLine + "]\r\n" + ex1.Message + "\r\n\r\n" + ex1.StackTrace, "Error", MessageBoxIcon.Error);
+				PDCCOMRendPlus.ShowMessageDialog(ex.Source + " [" + iLine + "]\r\n" + ex.Message + "\r\n\r\n" + ex.StackTrace, "Error", MessageBoxIcon.Error);
 			}
 			return (0);
 		}
