@@ -411,7 +411,7 @@ namespace SyriNia
 				{
 					if (pPage == 0)
 					{
-						FPDF_ClosePage(            pfPage);
+						FPDF_ClosePage(pfPage);
 					}
 					Monitor.Exit(this);
 				}
